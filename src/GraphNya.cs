@@ -401,8 +401,8 @@ namespace dol_speed
                 {
                     // Fits kyori = a·t² + c through the start times of entries 2 and 3. c is the
                     // estimated sub-unit distance already covered at t = 0.
-                    double d = moto_data[xy][2].suitei_time_start * moto_data[xy][2].suitei_time_start;
-                    double e = moto_data[xy][3].suitei_time_start * moto_data[xy][3].suitei_time_start;
+                    double d = (double)moto_data[xy][2].suitei_time_start * moto_data[xy][2].suitei_time_start;
+                    double e = (double)moto_data[xy][3].suitei_time_start * moto_data[xy][3].suitei_time_start;
                     double a = (moto_data[xy][3].kyori - moto_data[xy][2].kyori) / (e - d);
                     c = moto_data[xy][2].kyori - a * moto_data[xy][2].suitei_time_start * moto_data[xy][2].suitei_time_start;
                 }
@@ -511,7 +511,7 @@ namespace dol_speed
 
                 for (int xy = 0; xy < 4; xy++)// 一次補完用の線を引いてしまう
                 {
-                    for (int p = 0; p <= count[xy]; p++)// 一次補完用の線を引いてしまう
+                    for (int p = 0; p <= count2[xy]; p++)// 一次補完用の線を引いてしまう
                     {
                         int xx = 0;
                         int xxx = 0;

@@ -75,6 +75,7 @@ namespace dol_speed
             fileDialog.FileName += "\\";
             fileDialog.FileName += "dolposi_";
             fileDialog.FileName += date_time_start.ToString("yyyyMMdd_HHmmss");
+            fileDialog.FileName += ".txt";
             fileDialog.Filter = "測量データファイル(dolposi*.txt)|dolposi*.txt";
             fileDialog.FilterIndex = 1;
             fileDialog.Title = "保存先のファイルを選択してください";
