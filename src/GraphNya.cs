@@ -562,7 +562,7 @@ namespace dol_speed
 
                                     for (int l = 0; l < aaa; l++)//時間差がドットで時間差を出す
                                     {
-                                        if ((xxx + l) <= pixel_x)
+                                        if ((xxx + l) < pixel_x)
                                         {
                                             destPtr[k] |= cl;
                                             k += 3;
@@ -620,11 +620,11 @@ namespace dol_speed
                 //x・y別に色分けして描画
                 if (xy == 0)
                 {
-                    DrawCurve(bmp, new Pen(Color.Red, 1), points, 0.5f);
+                    DrawCurve(bmp, Pens.Red, points, 0.5f);
                 }
                 else
                 {
-                    DrawCurve(bmp, new Pen(Color.Blue, 1), points, 0.5f);
+                    DrawCurve(bmp, Pens.Blue, points, 0.5f);
                 }
             }
 
@@ -710,7 +710,7 @@ namespace dol_speed
 
 
                 }
-                DrawCurve(bmp, new Pen(Color.FromArgb(255, 255, 255, 255), 1), points, 0.5f);
+                DrawCurve(bmp, Pens.White, points, 0.5f);
 
             }
             //スプライン補完ここまで
@@ -837,6 +837,7 @@ namespace dol_speed
             g.DrawString(" 20", drawFont, brush, (0), pixel_y - pixel_t - 20 * futosa - 10);
             g.DrawString("100", drawFont, brush, (0), pixel_y - pixel_t - 100 * futosa - 10);
             brush.Dispose();
+            drawFont.Dispose();
             g.Dispose();
 
 
@@ -866,6 +867,7 @@ namespace dol_speed
             List<double> speed = new List<double>();
 
             List<double> new_time_list = new List<double>();
+            List<double> new_time_list_end = new List<double>();
 
             if (time_ms_plus_minus == 0) time_ms_plus_minus = 0.1;
             double start_time_ms = -1 * time_ms_plus_minus;
@@ -875,17 +877,20 @@ namespace dol_speed
             {
                 double time_ms = signed_time_ms;
                 new_time_list.Add(time_ms + start_time_ms);
-                new_time_list.Add(time_ms + end_time_ms);
+                new_time_list_end.Add(time_ms + end_time_ms);
 
             }
 
+            // t−δ and t+δ are requested as two ascending lists, so each comes back as a prefix and
+            // index p2 pairs the same time. The t+δ list passes the last knot first, so it is never
+            // the longer one.
             List<double> spline = comSpline(points_x, points_y, new_time_list);
+            List<double> spline_end = comSpline(points_x, points_y, new_time_list_end);
 
             int p = 0;
-            // Values are read in pairs (t−δ, t+δ), in the order they were requested.
-            for (int p2 = 0; p2 < spline.Count - 1; p2 += 2)
+            for (int p2 = 0; p2 < spline_end.Count; p2++)
             {
-                double kyakasita = spline[p2 + 1] - spline[p2];
+                double kyakasita = spline_end[p2] - spline[p2];
                 double sa = end_time_ms - start_time_ms;
                 speed.Add(kyakasita / sa * 1000);
 

@@ -339,6 +339,7 @@ namespace dol_speed
 
             bitmap.UnlockBits(bitmapData);
             bitmapData = null;
+            bitmap.Dispose();
 
             return flag;
         }

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace dol_speed.Tests
@@ -61,6 +63,30 @@ namespace dol_speed.Tests
             // At 95 s (column 495), inside the dropout, the measured runs go on.
             Assert.Equal(new[] { 918, 919 }, RunRows(graph, 495, false));
             Assert.Equal(new[] { 926, 927 }, RunRows(graph, 495, true));
+        }
+
+        [Fact]
+        public void Speed_over_10_s_pairs_both_ends_of_the_same_time()
+        {
+            // 3 east and 4 south a second (5 a second); the x knots end at 20 s, the y knots at 30 s.
+            List<double>[] knot_ms = { new List<double>(), new List<double>() };
+            List<double>[] kyori = { new List<double>(), new List<double>() };
+            for (int s = 0; s <= 30; s++)
+            {
+                if (s <= 20)
+                {
+                    knot_ms[0].Add(s * 1000);
+                    kyori[0].Add(s * 3);
+                }
+                knot_ms[1].Add(s * 1000);
+                kyori[1].Add(s * 4);
+            }
+            MethodInfo com_speed = typeof(GraphNya).GetMethod("com_speed", BindingFlags.NonPublic | BindingFlags.Instance);
+            List<double> speed = (List<double>)com_speed.Invoke(new GraphNya(),
+                new object[] { knot_ms, kyori, new List<double> { 5000, 10000, 15000, 16000 }, 5000.0 });
+
+            // 15 s and 16 s, plus 5 s, are past the last x knot, so they have no speed.
+            Assert.Equal(new[] { "5.00", "5.00" }, speed.Select(v => v.ToString("F2")));
         }
     }
 }
