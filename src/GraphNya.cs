@@ -117,7 +117,7 @@ namespace dol_speed
                 {
                     // At p = 1 this compares against the zeroed slot 0, so the first gap equals
                     // run 1's own start time.
-                    sokutei_muda_time[xy] = Math.Max(sokutei_muda_time[xy], (double)(cut_data[xy, p].time_1st - cut_data[xy, p - 1].time_last));
+                    sokutei_muda_time[xy] = Math.Max(sokutei_muda_time[xy], cut_data[xy, p].time_1st - cut_data[xy, p - 1].time_last);
                 }
             }
 
@@ -150,7 +150,7 @@ namespace dol_speed
                         {
                             // A -1 run that does not bridge equal distances is dropped, and its
                             // length feeds the 海域変更最大 figure.
-                            kaiiki_henkou_time[xy] = Math.Max(kaiiki_henkou_time[xy], (double)(cut_data[xy, p].time_last - cut_data[xy, p].time_1st));
+                            kaiiki_henkou_time[xy] = Math.Max(kaiiki_henkou_time[xy], cut_data[xy, p].time_last - cut_data[xy, p].time_1st);
                             p++;
                         }
                     }
@@ -491,7 +491,7 @@ namespace dol_speed
                 {
                     for (int x_hosei = pixel_s; x_hosei < pixel_x; x_hosei++)
                     {
-                        int a = ((pixel_y - pixel_t - (y_hosei * futosa)) * pixel_x + x_hosei * 1) * PIXEL_TO_BYTE;
+                        int a = ((pixel_y - pixel_t - (y_hosei * futosa)) * pixel_x + x_hosei) * PIXEL_TO_BYTE;
 
                         //20マス目単位で線を引く
                         if (y_hosei % 100 == 0)
@@ -536,7 +536,7 @@ namespace dol_speed
 
 
 
-                            for (int j = 0, futo = futosa; j < futo; j++)//線を太くする
+                            for (int j = 0; j < futosa; j++)//線を太くする
                             {
                                 if (xx + j + pixel_t < pixel_y)
                                 {
@@ -606,7 +606,7 @@ namespace dol_speed
                         // The point sits at the corrected start, when the distance was first
                         // reached.
                         int y = pixel_y - (moto_data[xy][p].kyori * futosa) + futosa_hosei[xy] - pixel_t;
-                        int x = (int)moto_data[xy][p].suitei_time_start / ms_per_pixel + pixel_s;
+                        int x = moto_data[xy][p].suitei_time_start / ms_per_pixel + pixel_s;
 
                         //範囲内であれば生成する
                         if (0 <= y && y <= pixel_y)
@@ -763,7 +763,7 @@ namespace dol_speed
 
             moji += "移動方向　　：" + idou_houkou.ToString("F1") + "°(" + am_kouka.ToString("F0") + "時)" + "\n";
 
-            DateTime date1 = new DateTime(Convert.ToInt64(ld.data_time_start_ticks));
+            DateTime date1 = new DateTime(ld.data_time_start_ticks);
             DateTime date0 = new DateTime(2012, 3, 6, 22, 30, 0);
             TimeSpan ts = date1 - date0;//時間差
 
@@ -772,7 +772,7 @@ namespace dol_speed
             // 21, then 3, giving winter +3.
             int hanbai_kessanrouka = (int)(Math.Ceiling(ts.TotalHours)) % 18;
 
-            if ((int)(hanbai_kessanrouka / 9) == 0)
+            if (hanbai_kessanrouka / 9 == 0)
             {
                 moji += "季節　　　　：冬 +" + (hanbai_kessanrouka % 9) + "\n";
             }
@@ -816,12 +816,10 @@ namespace dol_speed
 
             double max;
 
-            max = 0;
             // δ = 5000 gives a 10 s window, matching the label. δ = 0 gives the instantaneous
             // figure.
             max = com_maxspeed(spline_x, spline_y, 5000);
             moji += "最高速(10秒)：" + max.ToString("F2") + "\n";
-            max = 0;
             max = com_maxspeed(spline_x, spline_y, 0);
             moji += "最高速(瞬間)：(" + max.ToString("F2") + ")\n";
 
@@ -834,8 +832,8 @@ namespace dol_speed
             g.DrawString("10", drawFont, brush, 10000 / ms_per_pixel + pixel_s, pixel_y - pixel_t + 1);
             g.DrawString("60", drawFont, brush, 60000 / ms_per_pixel + pixel_s, pixel_y - pixel_t + 1);
 
-            g.DrawString(" 20", drawFont, brush, (0), pixel_y - pixel_t - 20 * futosa - 10);
-            g.DrawString("100", drawFont, brush, (0), pixel_y - pixel_t - 100 * futosa - 10);
+            g.DrawString(" 20", drawFont, brush, 0, pixel_y - pixel_t - 20 * futosa - 10);
+            g.DrawString("100", drawFont, brush, 0, pixel_y - pixel_t - 100 * futosa - 10);
             brush.Dispose();
             drawFont.Dispose();
             g.Dispose();
@@ -850,9 +848,7 @@ namespace dol_speed
         /// </summary>
         private String toString_1(double num, int length)
         {
-            String moji = "";
-
-            moji = "    " + num.ToString("F0");
+            String moji = "    " + num.ToString("F0");
             moji = moji.Substring(moji.Length - length);
 
             return moji;
@@ -873,9 +869,8 @@ namespace dol_speed
             double start_time_ms = -1 * time_ms_plus_minus;
             double end_time_ms = +time_ms_plus_minus;
 
-            foreach (double signed_time_ms in com_time_ms_list)
+            foreach (double time_ms in com_time_ms_list)
             {
-                double time_ms = signed_time_ms;
                 new_time_list.Add(time_ms + start_time_ms);
                 new_time_list_end.Add(time_ms + end_time_ms);
 
@@ -887,14 +882,11 @@ namespace dol_speed
             List<double> spline = comSpline(points_x, points_y, new_time_list);
             List<double> spline_end = comSpline(points_x, points_y, new_time_list_end);
 
-            int p = 0;
             for (int p2 = 0; p2 < spline_end.Count; p2++)
             {
                 double kyakasita = spline_end[p2] - spline[p2];
                 double sa = end_time_ms - start_time_ms;
                 speed.Add(kyakasita / sa * 1000);
-
-                p++;
             }
             return speed;
         }
@@ -914,9 +906,8 @@ namespace dol_speed
 
             List<double> speed = com_speed(points_x, points_y, time_ms_list, time_ms_plus_minus);
             double max = 0;
-            foreach (double signed_d in speed)
+            foreach (double d in speed)
             {
-                double d = signed_d;
                 max = Math.Max(max, d);
             }
             return max;
@@ -995,12 +986,8 @@ namespace dol_speed
                 A[i] = (h[i + 1] - h[i]) / (points_x[i + 1] - points_x[i - 1]);
             }
 
-            int num = 0;
-
-            foreach (double signed_time_ms in time_ms_list)
+            foreach (double time_ms in time_ms_list)
             {
-                double time_ms = signed_time_ms;
-
                 // Times before the first knot use the first interval. Times at or after the last
                 // knot add nothing, so the result can be shorter than time_ms_list.
                 for (i = 1; i < points_x.Count; i++)
@@ -1015,7 +1002,6 @@ namespace dol_speed
 
                         f = a + b + c + d;
                         ret_list.Add(f);
-                        num++;
                         break;
                     }
 

@@ -93,7 +93,7 @@ namespace dol_speed
             sw.Write(save_str);
             sw.Close();
 
-            return true; ;
+            return true;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace dol_speed
                 int dd_pos = -1;
                 int i;
 
-                string filePath = @Application.StartupPath + @"\minato.data";
+                string filePath = Application.StartupPath + @"\minato.data";
                 string[] arrLine = File.ReadAllLines(filePath, System.Text.Encoding.GetEncoding("UTF-8") );
 
                 foreach (string line in arrLine)
