@@ -513,32 +513,32 @@ namespace dol_speed
                 {
                     for (int p = 0; p <= count2[xy]; p++)// 一次補完用の線を引いてしまう
                     {
+                        int yy = 0;
                         int xx = 0;
-                        int xxx = 0;
-                        int lggg = 0;
-                        int ddd = 0;
-                        int aaa = 0;
+                        int x_last = 0;
+                        int x_1st = 0;
+                        int haba = 0;
 
                         // Row counted up from the baseline (pixel_y - pixel_t), futosa pixels per
                         // unit, shifted by the start offset.
-                        xx = pixel_y - (moto_data[xy][p].kyori * futosa) - futosa + futosa_hosei[xy] + 1 - pixel_t;
-                        xxx = ((moto_data[xy][p].time_1st) / ms_per_pixel) + pixel_s;
+                        yy = pixel_y - (moto_data[xy][p].kyori * futosa) - futosa + futosa_hosei[xy] + 1 - pixel_t;
+                        xx = ((moto_data[xy][p].time_1st) / ms_per_pixel) + pixel_s;
 
 
-                        if (0 <= xx && xx <= pixel_y)
+                        if (0 <= yy && yy <= pixel_y)
                         {
 
-                            int a = (xx * pixel_x + xxx) * PIXEL_TO_BYTE;
-                            lggg = moto_data[xy][p].time_last / ms_per_pixel;
-                            ddd = moto_data[xy][p].time_1st / ms_per_pixel;
-                            aaa = lggg - ddd;
+                            int a = (yy * pixel_x + xx) * PIXEL_TO_BYTE;
+                            x_last = moto_data[xy][p].time_last / ms_per_pixel;
+                            x_1st = moto_data[xy][p].time_1st / ms_per_pixel;
+                            haba = x_last - x_1st;
                             //ここまではドットの調整　キロ数、終了時間、開始時間//
 
 
 
                             for (int j = 0; j < futosa; j++)//線を太くする
                             {
-                                if (xx + j + pixel_t < pixel_y)
+                                if (yy + j + pixel_t < pixel_y)
                                 {
                                     int k = a + ((j) * pixel_x * PIXEL_TO_BYTE);
                                     byte cl = 0;
@@ -557,12 +557,12 @@ namespace dol_speed
                                             k += 0; cl = 64; break;
                                     }
                                     // Caps the run width at the bitmap width.
-                                    aaa = Math.Min(aaa, pixel_x);
+                                    haba = Math.Min(haba, pixel_x);
 
 
-                                    for (int l = 0; l < aaa; l++)//時間差がドットで時間差を出す
+                                    for (int l = 0; l < haba; l++)//時間差がドットで時間差を出す
                                     {
-                                        if ((xxx + l) < pixel_x)
+                                        if ((xx + l) < pixel_x)
                                         {
                                             destPtr[k] |= cl;
                                             k += 3;
@@ -590,10 +590,10 @@ namespace dol_speed
                 if (0 <= futosa_hosei[xy] && futosa_hosei[xy] <= futosa)
                 {
                     int yy = pixel_y - pixel_t;
-                    int xxx = (0) / ms_per_pixel + pixel_s;
+                    int xx = 0 / ms_per_pixel + pixel_s;
                     if (0 <= yy && yy <= pixel_y)
                     {
-                        points.Add(new Point(xxx, yy));
+                        points.Add(new Point(xx, yy));
                     }
                 }
 
@@ -758,10 +758,10 @@ namespace dol_speed
             double idou_houkou = (Math.Atan2(y_sa, x_sa) * 180 / Math.PI);
             // Clock hour of the heading: 0° gives 15 % 12 = 3 o'clock, and 90° gives 18 % 12 = 6.
             // Adding 360 keeps Atan2's negative angles positive.
-            double am_kouka = (Math.Round((((idou_houkou + 360) / 360) * 12) + 3, 0)) % 12;
+            double tokei_houkou = (Math.Round((((idou_houkou + 360) / 360) * 12) + 3, 0)) % 12;
             idou_houkou = -1 * idou_houkou;
 
-            moji += "移動方向　　：" + idou_houkou.ToString("F1") + "°(" + am_kouka.ToString("F0") + "時)" + "\n";
+            moji += "移動方向　　：" + idou_houkou.ToString("F1") + "°(" + tokei_houkou.ToString("F0") + "時)" + "\n";
 
             DateTime date1 = new DateTime(ld.data_time_start_ticks);
             DateTime date0 = new DateTime(2012, 3, 6, 22, 30, 0);
@@ -770,15 +770,15 @@ namespace dol_speed
             // Hours since the reference, rounded up, on an 18-hour cycle. Hours 0–8 are winter and
             // 9–17 are summer, and +n is the hour within the season. For example, 20.5 h becomes
             // 21, then 3, giving winter +3.
-            int hanbai_kessanrouka = (int)(Math.Ceiling(ts.TotalHours)) % 18;
+            int kisetsu_jikan = (int)(Math.Ceiling(ts.TotalHours)) % 18;
 
-            if (hanbai_kessanrouka / 9 == 0)
+            if (kisetsu_jikan / 9 == 0)
             {
-                moji += "季節　　　　：冬 +" + (hanbai_kessanrouka % 9) + "\n";
+                moji += "季節　　　　：冬 +" + (kisetsu_jikan % 9) + "\n";
             }
             else
             {
-                moji += "季節　　　　：夏 +" + (hanbai_kessanrouka % 9) + "\n";
+                moji += "季節　　　　：夏 +" + (kisetsu_jikan % 9) + "\n";
             }
 
             moji += "計測空白最大：" + (Math.Max(sokutei_muda_time[0], sokutei_muda_time[1]) / 1000).ToString("F3") + "\n";
@@ -800,13 +800,13 @@ namespace dol_speed
             }
 
 
-            List<double> seikojikan2 = com_speed(spline_x, spline_y, su_time_ms_list1, 0);
+            List<double> sokudo_list = com_speed(spline_x, spline_y, su_time_ms_list1, 0);
 
             for (int p = 0; p < su_time_ms_list1.Count; p++)
             {
                 if (spline_hosei_list.Count > p)
                 {
-                    moji += "速度" + toString_1((su_time_ms_list1[p] / 1000), 4) + "秒目：" + seikojikan2[p].ToString("F2") + "\n";
+                    moji += "速度" + toString_1((su_time_ms_list1[p] / 1000), 4) + "秒目：" + sokudo_list[p].ToString("F2") + "\n";
                 }
                 else
                 {
@@ -884,9 +884,9 @@ namespace dol_speed
 
             for (int p2 = 0; p2 < spline_end.Count; p2++)
             {
-                double kyakasita = spline_end[p2] - spline[p2];
+                double kyori_sa = spline_end[p2] - spline[p2];
                 double sa = end_time_ms - start_time_ms;
-                speed.Add(kyakasita / sa * 1000);
+                speed.Add(kyori_sa / sa * 1000);
             }
             return speed;
         }

@@ -166,7 +166,7 @@ namespace dol_speed
 
             // Each listed byte must equal the value at the same position in cc_data_list, so both
             // arrays keep the same length and order. Any mismatch means no coordinates are shown.
-            int[] ckeckbyte_list = {
+            int[] checkbyte_list = {
                     1797, 1800, 1803,
                     2034, 2037, 2040, 2043, 2046,
                     2277, 2280, 2283, 2286,
@@ -182,13 +182,13 @@ namespace dol_speed
 
             byte* pTop2 = (byte*) bitmapData.Scan0;
 
-            int ckeckbyte_list_pos = 0;
+            int checkbyte_list_pos = 0;
 
             // The loop stops at the first mismatch, so the index reaches Length only when every
             // byte matched.
-            for (ckeckbyte_list_pos = 0; ckeckbyte_list_pos < ckeckbyte_list.Length; ckeckbyte_list_pos++)
+            for (checkbyte_list_pos = 0; checkbyte_list_pos < checkbyte_list.Length; checkbyte_list_pos++)
             {
-                if(pTop2[ ckeckbyte_list[ ckeckbyte_list_pos ] ] != cc_data_list[ckeckbyte_list_pos])
+                if(pTop2[ checkbyte_list[ checkbyte_list_pos ] ] != cc_data_list[checkbyte_list_pos])
                 {
                     break;
                 }
@@ -196,7 +196,7 @@ namespace dol_speed
 
 
 
-            if( ckeckbyte_list_pos == ckeckbyte_list.Length)
+            if( checkbyte_list_pos == checkbyte_list.Length)
             { 
                 flag = true;
 
@@ -408,9 +408,9 @@ namespace dol_speed
             ld.data_time_start_ticks      = System.DateTime.Now.Ticks;
 
 
-            System.Threading.Thread test = new System.Threading.Thread( new System.Threading.ThreadStart( ScreenCheckLoop ));
+            System.Threading.Thread loop_thread = new System.Threading.Thread( new System.Threading.ThreadStart( ScreenCheckLoop ));
 
-            test.Start();
+            loop_thread.Start();
 
         }
 
