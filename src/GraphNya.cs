@@ -215,8 +215,8 @@ namespace dol_speed
                 // Entry 0 gets a keep of 99999 so every comparison treats it as the longest run.
                 // At p = 1, step ③ therefore always applies.
                 moto_data[xy][0].suitei_time_keep = 99999;
-                // The trailing entry appended at 170 has time_1st 0, so this gap would come out
-                // negative. It is forced to 0.
+                // The blank entry appended after count[xy] has time_1st 0, so this gap would come
+                // out negative. It is forced to 0.
                 moto_data[xy][count[xy]].suitei_time_nokori_ato = 0;
             }
 
@@ -565,7 +565,7 @@ namespace dol_speed
                                         if ((xx + l) < pixel_x)
                                         {
                                             destPtr[k] |= cl;
-                                            k += 3;
+                                            k += PIXEL_TO_BYTE;
                                         }
                                     }
                                 }

@@ -161,7 +161,7 @@ namespace dol_speed
 
             // As 24bpp each pixel is three bytes in blue, green, red order. Every offset used here
             // is a multiple of 3, so each read is a blue byte.
-            bitmapData = bitmap.LockBits(new Rectangle(0, 0, CAPTURE_WIDTH, CAPTURE_HEIGHT),
+            bitmapData = bitmap.LockBits(new Rectangle(X0, Y0, CAPTURE_WIDTH, CAPTURE_HEIGHT),
                     ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
             // Each listed byte must equal the value at the same position in cc_data_list, so both
@@ -206,7 +206,8 @@ namespace dol_speed
 
                 // Byte offsets of digit cells 6 pixels apart: five cells for x from column 8 and
                 // four for y from column 44.
-                int[] charx = { 8 * 3, 14 * 3, 20 * 3, 26 * 3, 32 * 3, 44 * 3, 50 * 3, 56 * 3, 62 * 3 };
+                int[] charx = { 8 * PIXEL_TO_BYTE, 14 * PIXEL_TO_BYTE, 20 * PIXEL_TO_BYTE, 26 * PIXEL_TO_BYTE, 32 * PIXEL_TO_BYTE,
+                                44 * PIXEL_TO_BYTE, 50 * PIXEL_TO_BYTE, 56 * PIXEL_TO_BYTE, 62 * PIXEL_TO_BYTE };
                 int[] mojigazou = { -1, -1, -1, -1, -1, -1, -1, -1, -1 };
 
                 int mojigazou_pos = 0;
