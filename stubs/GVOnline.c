@@ -22,7 +22,7 @@
 #define MAX_LINES 1000
 
 /* Pixel index (row * 80 + column) of the marker and the value it must hold (ScreenCheck's
-   ckeckbyte_list / 3 and cc_data_list). */
+   checkbyte_list / 3 and cc_data_list). */
 static const int marker_pixel[] = { 599, 600, 601, 678, 679, 680, 681, 682, 759, 760, 761, 762, 838, 839, 840, 841 };
 static const int marker_value[] = { 0, 0, 0, 0, 255, 255, 255, 0, 0, 0, 255, 0, 0, 255, 255, 0 };
 /* The five sample pixels inside a digit cell (CHECK_PIXEL_1..5) and the code of each digit. */
