@@ -372,7 +372,8 @@ namespace dol_speed
                 {
                     break;
                 }
-                CheckDOLProcess(); for (i = 0; i < 100; i++)
+                CheckDOLProcess();
+                for (i = 0; i < 100; i++)
                 {
                     GetLocation();
 
