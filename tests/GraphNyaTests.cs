@@ -85,7 +85,7 @@ namespace dol_speed.Tests
             List<double> speed = (List<double>)com_speed.Invoke(new GraphNya(),
                 new object[] { knot_ms, kyori, new List<double> { 5000, 10000, 15000, 16000 }, 5000.0 });
 
-            // 15 s and 16 s, plus 5 s, are past the last x knot, so they have no speed.
+            // 15 s and 16 s, plus 5 s, are at or past the last x knot, so they have no speed.
             Assert.Equal(new[] { "5.00", "5.00" }, speed.Select(v => v.ToString("F2")));
         }
     }
